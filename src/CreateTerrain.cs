@@ -220,6 +220,7 @@ public class CreateTerrain : MonoBehaviour {
             // A new coroutine starts on every focus gain. The previous one was stopped when focus
             // was lost.
             areaChangeCoroutine = StartCoroutine(CheckForAreaOrCommandChangeCoRoutine());
+            liftSlopeChangeCoroutine = StartCoroutine(CheckForSlopeOrLiftUpdateCoRoutine());
             if (appCommunication.inDebug()) {
             }
         } else {
@@ -246,6 +247,13 @@ public class CreateTerrain : MonoBehaviour {
         }
     }
 
+
+    private IEnumerator CheckForSlopeOrLiftUpdateCoRoutine() {
+        while(true) {
+            yield return new WaitForSeconds(1f);
+            CheckForSlopeOrLiftUpdate();
+        }
+    }
 
     private void CheckForAreaOrCommandChange() {
         var now = Time.time;
@@ -585,15 +593,15 @@ public class CreateTerrain : MonoBehaviour {
     }
 
     public void createCityLabels(SettlementArea[] areas) {
-        markerManager.addCityNamePlate(areas);
+        markerManager.addCityNamePlate(areas, 0);
     }
 
     public void createPeakLabels(MountainPeakRo[] peaks) {
-        markerManager.addPeaksNamePlate(peaks);
+        markerManager.addPeaksNamePlate(peaks, 0);
     }
 
     public void createPOIs(POIRo[] pois) {
-        markerManager.addPOIs(pois);
+        markerManager.addPOIs(pois, 0);
     }
 
     public bool readyForAction() {

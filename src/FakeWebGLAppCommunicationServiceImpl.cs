@@ -49,7 +49,7 @@ public class FakeWebGLAppCommunicationServiceImpl : AppCommunicationService
     public string GetAndClearCommandJson()
     {
         string command = FakeDataSourceWebGL.MAP_COMMAND;
-        FakeDataSource3V.MAP_COMMAND = string.Empty;
+        FakeDataSourceWebGL.MAP_COMMAND = string.Empty;
         return command;
     }
 

@@ -391,9 +391,9 @@ public class MarkerManager : MonoBehaviour, MapListener {
 
         float dist = 55;
 
-        foreach (POICluster cluster in poiClusters)
+        foreach (POICluster oldCluster in poiClusters)
         {
-            Destroy(cluster.gameObject);
+            Destroy(oldCluster.gameObject);
         }
         poiClusters.Clear();
 
