@@ -53,11 +53,11 @@ public class CreateTerrain : MonoBehaviour {
 
     private float startingCameraHeight = 61;
 
-    public Color greenPisteColor = new Color(14f, 255f, 12f, 255f);
+    public Color greenPisteColor = new Color32(14, 255, 12, 255);
     public Color bluePisteColor = Color.blue;
-    public Color redPisteColor = new Color(255f, 56f, 56f, 255f);
+    public Color redPisteColor = new Color32(255, 56, 56, 255);
     public Color blackPisteColor = Color.black;
-    public Color routePisteColor = new Color(233f, 111f, 12f, 255f);
+    public Color routePisteColor = new Color32(233, 111, 12, 255);
     public Color liftColor = Color.black;
 
     private float stretchFactorTerrain = 2f;

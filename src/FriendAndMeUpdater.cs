@@ -466,8 +466,9 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
 
     private IEnumerator CheckForSpriteUpdateCoroutine() {
         while (true) {
-            if (Camera.main != null) {
-                updateSprites();
+            if (Camera.main != null && updateSprites()) {
+                myFriendsLastLocations = string.Empty;
+                myLastLocation = string.Empty;
             }
             yield return new WaitForSeconds(3);
             yield return new WaitForEndOfFrame();

@@ -432,7 +432,7 @@ public class MarkerManager : MonoBehaviour, MapListener {
             if (checkedIndex.Contains(i)) { continue; }
             index.Add(i);
             for (int j = 0; j < index.Count; j++){
-                for (int k = index[j] + 1; k < pois.Count; k++)
+                for (int k = i + 1; k < pois.Count; k++)
                 {
                     if (checkedIndex.Contains(k)) { continue; }
                     float distPX = Vector3.Distance(poisPositions[index[j]], poisPositions[k]);

@@ -145,7 +145,7 @@ public class VisibilityChecker : MonoBehaviour
     /// </summary>
     public virtual void DoVisibilityCheck()
     {
-        if(shouldShowDecider != null && !shouldShowDecider.ShouldShow())
+        if(forceHidden || (shouldShowDecider != null && !shouldShowDecider.ShouldShow()))
         {
             SetVisible(false, false);
             return;

@@ -40,7 +40,7 @@ namespace UnityEngine {
     }
 
     public class Font : Object {
-        public Material material { get; set; }
+        public Material material { get; set; } = new Material();
     }
 
     public class Mesh : Object {
