@@ -140,7 +140,7 @@ public class VisibilityChecker : MonoBehaviour
     }
 
     /// <summary>
-    /// Order matters: the decider veto comes first, then the viewport and frustum tests, and only
+    /// Order matters: forced hiding and the decider veto come first, then the viewport and frustum tests, and only
     /// then the raycast against the LayerWithHeight layer.
     /// </summary>
     public virtual void DoVisibilityCheck()

@@ -123,7 +123,7 @@ public class LabelTests
     }
 
     [Fact]
-    public void LinesOutOfViewStayOffAndComeBackWhenTheCameraRests()
+    public void LinesOutOfViewAreSwitchedOffAndDrawnAgainOnceTheCameraRests()
     {
         Map.Load();
         VectorLine[] lines = Slope.all.SelectMany(s => s.lines).Concat(Lift.all.Select(l => l.line)).ToArray();

@@ -35,6 +35,11 @@ public class LoadTests
         Assert.False(CreateTerrain.Instance.canvas.Find("Splash").gameObject.activeSelf);
 
         Assert.Equal(7, Slope.all.Sum(s => s.lines.Length));
+        Segment segment = Slope.all[1].segments[1];
+        System.Collections.Generic.List<Vector3> spline = Slope.all[1].lines[1].points3;
+        Assert.Equal(segment.points.Count * 2 + 1, spline.Count);
+        Assert.InRange(Vector3.Distance(segment.points[0], spline[0]), 0, 0.001f);
+        Assert.InRange(Vector3.Distance(segment.points[segment.points.Count - 1], spline[spline.Count - 1]), 0, 0.001f);
         Assert.Equal(5, Lift.all.Count(l => l.line != null));
         Assert.Equal(2, Named("Streets").transform.childCount);
         Assert.Equal(4, Map.All<MeshFilter>().Count(m => m.mesh.triangles.Length > 0));
@@ -55,21 +60,21 @@ public class LoadTests
     {
         AreaRo area = JsonUtility.FromJson<AreaRo>(FakeDataSource.AREA_JSON);
         string good = FakeDataSource.AREA_JSON;
-        StaticDataHolderArea(good.Replace(area.elevation, "not base64!"));
+        SetSampleArea(good.Replace(area.elevation, "not base64!"));
         try
         {
             Map.Load(1);
         }
         finally
         {
-            StaticDataHolderArea(good);
+            SetSampleArea(good);
         }
         Assert.Empty(Map.All<Terrain>());
         Assert.Contains("no base64 string provided for ElevationData", Map.Errors);
         Assert.False(CreateTerrain.Instance.readyForAction());
     }
 
-    static void StaticDataHolderArea(string json)
+    static void SetSampleArea(string json)
     {
         FakeDataSource.AREA_JSON = json;
     }
