@@ -19,8 +19,8 @@ public class AppCommunication : MonoBehaviour
     }
 
     /// <summary>
-    /// The editor on macOS or Windows gets fake data; any platform other than Android or iOS logs
-    /// and throws.
+    /// The editor on macOS or Windows gets fake data, and WebGL its own fake data; any platform other
+    /// than Android, iOS or WebGL logs and throws.
     /// </summary>
     public static AppCommunicationService init()
     {
@@ -41,6 +41,11 @@ public class AppCommunication : MonoBehaviour
         if (Application.platform == RuntimePlatform.IPhonePlayer)
         {
             return new IosAppCommunicationServiceImpl();
+        }
+
+        if (Application.platform == RuntimePlatform.WebGLPlayer)
+        {
+            return new FakeWebGLAppCommunicationServiceImpl();
         }
 
         string message = "App communication service was not initialized.";

@@ -128,13 +128,14 @@ public class CreateTerrain : MonoBehaviour {
         }
 
         // Until the host has delivered area JSON, it is asked only once every 12 frames. The first
-        // non-null reply starts the build through OnApplicationFocus.
+        // non-null reply starts the build, and the friends' polling, through OnApplicationFocus.
         if (waitingForInput) {
             if (waitingCounter == 0) {
                 string js = appCommunication.GetAreaJson();
                 if (js != null) {
                     waitingForInput = false;
                     OnApplicationFocus(true);
+                    friendAndMeUpdater.OnApplicationFocus(true);
                 }
             }
 
@@ -332,6 +333,7 @@ public class CreateTerrain : MonoBehaviour {
         int newVersion = appCommunication.GetSlopeLiftVersion();
         if (newVersion != lastVersion) {
             lastVersion = newVersion;
+            CreateAdditionalItems(appCommunication.GetAreaJson());
             nextFrameSlopeAndLiftUpdate();
         }
     }

@@ -371,6 +371,7 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
 
     private void updateMyLocationPosition() {
         if (lastLocationRo != null && myLocationPlate != null && showingMyLocation) {
+            myLocationPlate.GetComponent<VisibilityChecker>().shouldCheck = true;
             // Clustered: the user's plate is shifted up and to the left by one step, while friends
             // in the group stack up and to the right in steps of clusterHeightDelta.
             if (clusteredUserLoc != Vector3.zero) {
@@ -407,7 +408,7 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
 
     public void mapAreaChanging() {}
 
-    private void OnApplicationFocus(bool focus) {
+    public void OnApplicationFocus(bool focus) {
         // Every time focus returns, all polling coroutines start again. Losing focus stops them,
         // except the one-shot data check.
         if (focus) {
@@ -444,11 +445,12 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
     private IEnumerator CheckIfAnyExternalDataChanged() {
         // Waits until the end of the frame after focus returns before reading host data.
         yield return new WaitForEndOfFrame();
-        // New pictures clear the cached JSON, so the next location checks rebuild the plates and
-        // buttons with the new images.
+        // New pictures rebuild the buttons and clear the cached JSON, so the next location checks
+        // rebuild the plates with the new images.
         if (updateSprites()) {
             myFriendsLastLocations = string.Empty;
             myLastLocation = string.Empty;
+            refreshFriendButtons();
         }
         CheckForFriendsLocationUpdate();
         CheckForMyLocationUpdate();
@@ -469,6 +471,7 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
             if (Camera.main != null && updateSprites()) {
                 myFriendsLastLocations = string.Empty;
                 myLastLocation = string.Empty;
+                refreshFriendButtons();
             }
             yield return new WaitForSeconds(3);
             yield return new WaitForEndOfFrame();
@@ -572,6 +575,8 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
         if (!clusteredMyLocation) {
             clusteredUserLoc = Vector3.zero;
         }
+        UpdateFriendPointersPositions();
+        updateMyLocationPosition();
 
     }
 
@@ -711,8 +716,8 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
                     // destroyed below.
                     friendPlate.transform.SetAsLastSibling();
                     friendNamesToPlates.Add(friendRo.name, friendPlate);
-                    friendPlate.GetComponent<VisibilityChecker>().SetLocation(terrain.GetWorldPosFromLatLon(friendRo.lat, friendRo.lon, 0f));
                 }
+                friendPlate.GetComponent<VisibilityChecker>().SetLocation(terrain.GetWorldPosFromLatLon(friendRo.lat, friendRo.lon, 0f));
 
                 FriendPlate plateScript = friendPlate.GetComponent<FriendPlate>();
                 plateScript.SetupUpdater(this);
@@ -749,6 +754,7 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
     public void UpdateFriendPointersPositions() {
         foreach (FriendLocationRo friendRo in lastFriendLocationsRo.locations) {
             if (friendNamesToPlates.TryGetValue(friendRo.name, out GameObject plateObj)) {
+                plateObj.GetComponent<VisibilityChecker>().shouldCheck = true;
                 if (clusterHolder.TryGetValue(friendRo.name, out ClusterForPlate cluster)) {
                     Vector3 moveToLocation = terrain.GetScreenPosFromLatLon(cluster.lat, cluster.lon, plateHeight);
                     // Each cluster member is offset diagonally by its slot times

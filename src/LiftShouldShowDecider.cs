@@ -25,7 +25,7 @@ public class LiftShouldShowDecider : ShouldShowDecider
 
         // Screen length between the first and last points. It needs at least one point, and a
         // single point gives 0.
-        float l = Vector3.Distance(Camera.main.WorldToScreenPoint(lift.points[0]), Camera.main.WorldToScreenPoint(lift.points[lift.points.Count - 1]));
+        float l = Vector2.Distance(Camera.main.WorldToScreenPoint(lift.points[0]), Camera.main.WorldToScreenPoint(lift.points[lift.points.Count - 1]));
         // Example: ends 300 px apart give 210, which is enough for a 200 px label.
         return (l * 0.7f) > labelWidth;
     }

@@ -547,7 +547,7 @@ public class MarkerManager : MonoBehaviour, MapListener {
     {
         for (int i = 0; i < index; i++)
         {
-            if (!visibilityCheckersDisableOnMouseDown[i].hiddenByMouseDown && visibilityCheckersDisableOnMouseDown[i].Overlaps(visibilityCheckersDisableOnMouseDown[index]))
+            if (visibilityCheckersDisableOnMouseDown[i].isVisible && !visibilityCheckersDisableOnMouseDown[i].hiddenByMouseDown && visibilityCheckersDisableOnMouseDown[i].Overlaps(visibilityCheckersDisableOnMouseDown[index]))
             {
                 return true;
             }

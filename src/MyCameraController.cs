@@ -302,20 +302,6 @@ public class MyCameraController : MonoBehaviour
         }
         Camera cam = Camera.main;
         Vector3 position = cam.transform.position;
-        // Heights are sampled in heightmap indices, so the world position is divided by
-        // stretchFactor.
-        float heightAtCamera = terrainData.GetHeight(Mathf.RoundToInt(position.x / stretchFactor), Mathf.RoundToInt(position.z / stretchFactor));
-        // The terrain floor wins over maxHeight only when terrain plus 5 exceeds 300, since the
-        // cap is applied last.
-        if (heightAtCamera + minHeightOffset > position.y)
-        {
-            position.y = heightAtCamera + minHeightOffset;
-        }
-        if (position.y > maxHeight)
-        {
-            position.y = maxHeight;
-        }
-
         //KEEP WITHIN X/Z
 
         if (position.z < edgeDistance)
@@ -333,6 +319,19 @@ public class MyCameraController : MonoBehaviour
         if (position.x > terrainMapHeightStretched - edgeDistance)
         {
             position.x = terrainMapHeightStretched - edgeDistance;
+        }
+        // Heights are sampled in heightmap indices, so the world position is divided by
+        // stretchFactor.
+        float heightAtCamera = terrainData.GetHeight(Mathf.RoundToInt(position.x / stretchFactor), Mathf.RoundToInt(position.z / stretchFactor));
+        // The terrain floor wins over maxHeight only when terrain plus 5 exceeds 300, since the
+        // cap is applied last.
+        if (heightAtCamera + minHeightOffset > position.y)
+        {
+            position.y = heightAtCamera + minHeightOffset;
+        }
+        if (position.y > maxHeight)
+        {
+            position.y = maxHeight;
         }
         cam.transform.position = position;
     }

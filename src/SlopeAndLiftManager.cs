@@ -122,7 +122,7 @@ public class SlopeNameShouldShowDecider : ShouldShowDecider {
         }
         // Uses the straight screen distance from the first point to the last, not the path length.
         // At least one point is required.
-        float distanceScreenSpace = Vector3.Distance(Camera.main.WorldToScreenPoint(segment.points[0]), Camera.main.WorldToScreenPoint(segment.points[segment.points.Count - 1]));
+        float distanceScreenSpace = Vector2.Distance(Camera.main.WorldToScreenPoint(segment.points[0]), Camera.main.WorldToScreenPoint(segment.points[segment.points.Count - 1]));
         return distanceScreenSpace * 0.7f > labelWidth;
     }
 
@@ -140,7 +140,7 @@ public class SlopeShouldShowDecider : ShouldShowDecider {
     /// Shows the slope only while its first-to-last screen span exceeds the threshold.
     /// </summary>
     public bool ShouldShow() {
-        float distanceScreenSpace = Vector3.Distance(Camera.main.WorldToScreenPoint(segment.points[0]), Camera.main.WorldToScreenPoint(segment.points[segment.points.Count - 1]));
+        float distanceScreenSpace = Vector2.Distance(Camera.main.WorldToScreenPoint(segment.points[0]), Camera.main.WorldToScreenPoint(segment.points[segment.points.Count - 1]));
         return distanceScreenSpace > showThreshold;
     }
 }

@@ -329,6 +329,10 @@ public class CameraTests
         camera.position = new Vector3(600, 150, 10);
         upAndDown.ReportTransform(Centre, Centre, Vector3.zero, 0, 1);
         Assert.Equal(new Vector3(463, 150, 50), camera.position);
+        // Past the edge and low: the ground is read where the camera is kept, not where it was pushed.
+        camera.position = new Vector3(600, 0, 300);
+        upAndDown.ReportTransform(Centre, Centre, Vector3.zero, 0, 1);
+        Assert.Equal(new Vector3(463, Ground(463, 300) + 5, 300), camera.position);
     }
 
     [Theory]

@@ -219,6 +219,7 @@ public class FriendTests
             Assert.Equal(3, Plate("Anna").friendImage.texture.width);
             Assert.Same(Updater.silhouette, Plate("Ben").friendImage.texture);
             Assert.Equal(3, MyPlate().GetComponentInChildren<RawImage>(true).material.mainTexture.width);
+            Assert.Equal(2, Map.All<FriendButton>().Count(b => Picture(b).width == 3));
         }
         finally
         {
@@ -270,5 +271,33 @@ public class FriendTests
         At(centre + new Vector3(step, step, 0), Plate("B").transform);
         At(centre + new Vector3(2 * step, 2 * step, 0), Plate("C").transform);
         At(OnScreen(ClaraLat, lonFar), Plate("Far").transform);
+
+        // The same friends pushed again, with the camera still: the stack is back within a regrouping.
+        Comms.UpdateFriendsLocations(Friends(Friend("A", ClaraLat, ClaraLon, 31), Friend("Far", ClaraLat, lonFar, 1), Friend("C", ClaraLat, lonC, 11), Friend("B", ClaraLat, lonB, 21)));
+        Map.Run(1);
+        At(centre + new Vector3(step, step, 0), Plate("B").transform);
+    }
+
+    [Fact]
+    public void PlatesAreCheckedAgainWhereTheyAreOnceTheCameraMoves()
+    {
+        // Both behind the camera at the start.
+        LoadWith(Friend("Kai", 46.5f, -0.06f, 0));
+        VisibilityChecker kai = Plate("Kai").GetComponent<VisibilityChecker>(), me = MyPlate().GetComponent<VisibilityChecker>();
+        Assert.False(kai.isVisible || me.isVisible);
+        foreach ((float lat, float lon, VisibilityChecker plate) in new[] { (46.5f, -0.06f, kai), (MyLat, MyLon, me) })
+        {
+            Vector3 at = CreateTerrain.Instance.GetWorldPosFromLatLon(lat, lon, 0);
+            Map.Camera.position = at + new Vector3(0, 60, 60);
+            Map.Camera.rotation = Quaternion.LookRotation(-new Vector3(0, 60, 60));
+            Map.Run(1);
+            Assert.True(plate.isVisible);
+        }
+
+        // Kai moves in front of the camera.
+        Comms.UpdateFriendsLocations(Friends(Friend("Kai", MyLat, MyLon - 0.002f, 0)));
+        Map.Camera.position += Vector3.up;
+        Map.Run(1);
+        Assert.True(kai.isVisible);
     }
 }

@@ -52,15 +52,21 @@ public class HostTests
             Assert.True(first.loadingText.activeSelf);
             Assert.False(terrain.enabled);
             Map.Run(1);
+            Assert.NotSame(first, CreateTerrain.Instance);
+            Assert.True(Map.All<Terrain>().Single().enabled);
+            Assert.False(CreateTerrain.Instance.loadingText.activeSelf);
+
+            // The reloaded map keeps polling the host's friends.
+            StaticDataHolder.friendsLocationJson = FakeDataSource.FRIENDS_LOCATIONS.Replace("\"Anna\"", "\"Ida\"");
+            Map.Run(3.5f);
         }
         finally
         {
             StaticDataHolder.areaId = FakeDataSource.AREA_ID;
             StaticDataHolder.areaJsonHash = FakeDataSource.AREA_JSON_HASH;
+            StaticDataHolder.friendsLocationJson = FakeDataSource.FRIENDS_LOCATIONS;
         }
-        Assert.NotSame(first, CreateTerrain.Instance);
-        Assert.True(Map.All<Terrain>().Single().enabled);
-        Assert.False(CreateTerrain.Instance.loadingText.activeSelf);
+        Assert.Contains(Map.All<FriendPlate>(), p => p.friendName.text == "Ida");
         Assert.Empty(Map.Errors);
     }
 
@@ -75,6 +81,7 @@ public class HostTests
         Assert.Same(lifts, Lift.all);
 
         StaticDataHolder.version = 1;
+        StaticDataHolder.areaJson = FakeDataSource.AREA_JSON.Replace("Sonnenweg", "Neuweg").Replace("Kessel Chair", "Neu Chair");
         try
         {
             Map.Run(2);
@@ -82,7 +89,10 @@ public class HostTests
         finally
         {
             StaticDataHolder.version = 0;
+            StaticDataHolder.areaJson = FakeDataSource.AREA_JSON;
         }
+        Assert.Contains(Slope.all, s => s.name == "Neuweg");
+        Assert.Contains(Lift.all, l => l.name == "Neu Chair");
         Assert.NotSame(slopes, Slope.all);
         Assert.NotSame(lifts, Lift.all);
         Assert.Equal(slopes.Sum(s => s.lines.Length), Slope.all.Sum(s => s.lines.Length));
@@ -174,16 +184,14 @@ public class HostTests
             Assert.Equal(Unknown, ios.GetAndClearCommandJson());
             Assert.Equal("", ios.GetAndClearCommandJson());
 
-            foreach (RuntimePlatform other in new[] { RuntimePlatform.WebGLPlayer, RuntimePlatform.LinuxPlayer })
-            {
-                Application.platform = other;
-                Exception e = Assert.Throws<Exception>(() => AppCommunication.init());
-                Assert.Equal("App communication service was not initialized.", e.Message);
-            }
-            Assert.Equal(2, Logged.Count(l => l == "App communication service was not initialized."));
+            Application.platform = RuntimePlatform.LinuxPlayer;
+            Exception e = Assert.Throws<Exception>(() => AppCommunication.init());
+            Assert.Equal("App communication service was not initialized.", e.Message);
+            Assert.Equal(1, Logged.Count(l => l == "App communication service was not initialized."));
 
+            Application.platform = RuntimePlatform.WebGLPlayer;
             FakeDataSourceWebGL.MAP_COMMAND = Unknown;
-            AppCommunicationService web = new FakeWebGLAppCommunicationServiceImpl();
+            AppCommunicationService web = AppCommunication.init();
             Assert.Equal(FakeDataSourceWebGL.AREA_ID, web.GetAreaId());
             Assert.Equal(FakeDataSourceWebGL.LOCALIZED_STRINGS_JSON, web.GetLocalizedStringsJson());
             Assert.Equal(Unknown, web.GetAndClearCommandJson());

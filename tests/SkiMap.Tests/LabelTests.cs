@@ -76,13 +76,28 @@ public class LabelTests
         }
         View(lift.location, back * 400);
         Assert.False(lift.isVisible);
+        // Seen along its line from beyond its top, a lift or a slope's segment is short on screen though long in depth.
+        Slope waldroute = Slope.all.Single(s => s.id == "slope-5");
+        foreach ((List<Vector3> points, Vector3 middle, VisibilityChecker name, float away, float up) in new[] {
+            (Lift.all[0].points, Lift.all[0].middle, Lift.all[0].marker, 80f, 15f),
+            (waldroute.segments[0].points, waldroute.segments[0].middle, waldroute.markers[0], 90f, 10f) })
+        {
+            Vector3 top = points.OrderBy(p => p.y).Last(), bottom = points[0] == top ? points[points.Count - 1] : points[0];
+            View(middle, top + (top - bottom).normalized * away + Vector3.up * up - middle);
+            Assert.False(name.isVisible);
+        }
 
         MountainLabel[] peaks = Map.All<MountainLabel>();
         MountainLabel near = peaks.Single(p => p.name == "Brannhorn"), far = peaks.Single(p => p.name == "Kesselspitz");
-        // On the line through both peaks' screen anchors, beyond the nearer one.
-        View(near.location - Vector3.up, (near.location - far.location).normalized * 60);
+        // On the line through a peak's and a town's anchors: beyond the peak, the peak hides the town; between
+        // them, facing the town, the peak behind the camera hides nothing.
+        CityLabel town = Map.All<CityLabel>().Single(c => c.name == "Sulzweil");
+        Vector3 line = (near.location - town.location).normalized * 60;
+        View(near.location - Vector3.up, line);
         Assert.False(near.hiddenByMouseDown);
-        Assert.True(far.hiddenByMouseDown);
+        Assert.True(town.hiddenByMouseDown);
+        View(town.location - Vector3.up, near.location - town.location - line);
+        Assert.True(town.isVisible && !town.hiddenByMouseDown);
 
         foreach (VisibilityChecker label in new VisibilityChecker[] { far, Map.All<CityLabel>().Single(c => c.name == "Lindraval") })
         {
