@@ -1,16 +1,17 @@
 // The editor's part: the project's layers and tags, and scene 0 built in code, as Unity would load it
-// from the scene file. Art is missing, so textures, materials and sprites are blank named placeholders.
+// from the scene file, its buttons wired to the scripts; with debug, it also holds the developer's debug tools
+// (Test, CommandInjector). Art is missing, so textures, materials and sprites are blank named placeholders.
 using TouchScript.Gestures;
 using UnityEngine;
 using UnityEngine.UI;
 
 public static class MapScene
 {
-    public static void Register()
+    public static void Register(bool debug = false)
     {
         Engine.DeclareLayers("LayerWithHeight", "DraggableSurface");
         Engine.DeclareTags("Draggable", "DeleteAtStart");
-        Engine.RegisterScene(0, Build);
+        Engine.RegisterScene(0, () => Build(debug));
     }
 
     static GameObject Make(string name, Transform parent, bool ui = true)
@@ -37,7 +38,7 @@ public static class MapScene
         return Resources.Load<Sprite>(name);
     }
 
-    static void Build()
+    static void Build(bool debug)
     {
         GameObject cameraObject = Make("Main Camera", null, false);
         cameraObject.tag = "MainCamera";
@@ -67,11 +68,14 @@ public static class MapScene
         GameObject friendMenu = Make("FriendMenu", canvasObject.transform);
         friendMenu.transform.position = new Vector3(100, 1700, 0);
         GameObject menuButtons = Make("MenuButtons", canvasObject.transform);
-        menuButtons.AddComponent<CanvasGroup>();
+        menuButtons.AddComponent<CanvasGroup>().alpha = 0;
         menuButtons.transform.position = new Vector3(1000, 1800, 0);
         Menu menu = Child<Menu>("Menu", menuButtons.transform);
         menu.rtMenuParent = menuButtons.GetComponent<RectTransform>();
         menu.imgPiste = Art("piste");
+        Button menuToggle = Child<Button>("MenuToggle", canvasObject.transform);
+        menuToggle.transform.position = menuButtons.transform.position;
+        menuToggle.onClick.AddListener(menu.ToggleMenu);
         Child<BackButtonEnable>("Back", canvasObject.transform);
         Make("Splash", canvasObject.transform).tag = "DeleteAtStart";
 
@@ -87,6 +91,11 @@ public static class MapScene
         SlopeAndLiftManager slopeAndLiftManager = map.AddComponent<SlopeAndLiftManager>();
         MarkerManager markers = map.AddComponent<MarkerManager>();
         FriendAndMeUpdater friends = map.AddComponent<FriendAndMeUpdater>();
+        if (debug)
+        {
+            map.AddComponent<Test>();
+            map.AddComponent<CommandInjector>();
+        }
 
         createTerrain.loadingText = loading.gameObject;
         createTerrain.canvas = canvasObject.transform;
@@ -128,8 +137,9 @@ public static class MapScene
 
         friends.stringProvider = strings;
         friends.friendMenu = friendMenu;
+        friendMenu.AddComponent<Button>().onClick.AddListener(friends.FriendMenuClicked);
         friends.itemCanvas = plates;
-        friends.topLevelItemCanvasTransform = friendMenu.transform;
+        friends.topLevelItemCanvasTransform = canvasObject.transform;
         friends.topLevelItemCanvas = canvas;
         friends.terrain = createTerrain;
         friends.comms = comms;
@@ -196,6 +206,7 @@ public static class MapScene
         friendPlate.friendImage = Child<RawImage>("Picture", personPlate.transform);
         friendPlate.friendName = Child<Text>("Name", personPlate.transform);
         friendPlate.friendLastSeen = Child<Text>("LastSeen", personPlate.transform);
+        personPlate.AddComponent<Button>().onClick.AddListener(friendPlate.iWasClicked);
         friends.personPlatePrefab = personPlate;
 
         GameObject myLocationPlate = Make("myLocationPlate", prefabs);
@@ -208,7 +219,8 @@ public static class MapScene
         friends.myLocationPlatePrefab = myLocationPlate;
 
         GameObject friendButton = Make("friendButton", prefabs);
-        friendButton.AddComponent<FriendButton>();
+        friendButton.transform.position = friendMenu.transform.position;
+        friendButton.AddComponent<Button>().onClick.AddListener(friendButton.AddComponent<FriendButton>().iWasClicked);
         friendButton.AddComponent<Image>();
         Child<Image>("Shadow", friendButton.transform);
         Child<Image>("Ring", friendButton.transform);

@@ -131,7 +131,7 @@ public class FriendTests
         Assert.Equal(Screen.dpi / 6.3f, Mathf.Abs(gap.x), 2);
         Assert.Equal(gap.x, gap.y, 2);
 
-        anna.iWasClicked();
+        Map.Tap(anna.gameObject);
         Map.Run(0.3f);
         Assert.Equal(1, anna.drawerImage.fillAmount);
         Assert.Equal(1, ben.drawerImage.fillAmount);
@@ -168,22 +168,25 @@ public class FriendTests
         Assert.Equal(4, buttons.Length);
         FriendButton mine = buttons.Single(b => ((Color32)b.GetComponentsInChildren<Image>()[2].color).g == 113);
         FriendButton clara = buttons.Single(b => Picture(b) == Updater.silhouette);
-        Updater.FriendMenuClicked();
+        Map.Tap(Updater.friendMenu);
         Map.Run(0.5f);
         float step = 120 * 8 / 7f;
         Assert.Equal(Enumerable.Range(1, 4).Select(i => 100 + i * step), buttons.Select(b => b.transform.position.x).OrderBy(x => x), new Near());
         Assert.Equal(100 + step, mine.transform.position.x, 2);
         Assert.All(buttons, b => Assert.Equal(1700, b.transform.position.y, 2));
-        Updater.FriendMenuClicked();
+        Map.Tap(Updater.friendMenu);
         Map.Run(0.5f);
         Assert.All(buttons, b => Assert.Equal(new Vector3(100, 1700, 0), b.transform.position));
 
-        clara.iWasClicked();
+        Map.Tap(clara.gameObject);
         Map.Run(1.6f);
         Assert.InRange(Vector2.Distance(OnScreen(ClaraLat, ClaraLon), new Vector2(540, 960)), 0, 20);
-        mine.iWasClicked();
+        Map.Tap(mine.gameObject);
         Map.Run(1.6f);
         Assert.InRange(Vector2.Distance(OnScreen(MyLat, MyLon), new Vector2(540, 960)), 0, 20);
+        // Shown by the zoom, my plate fades in and keeps its ring's colour.
+        Image[] images = MyPlate().GetComponentsInChildren<Image>();
+        Assert.Equal(new Color32(0, 113, 8, 255), (Color32)images[images.Length - 2].color);
         Assert.Empty(Map.Errors);
     }
 
@@ -198,6 +201,21 @@ public class FriendTests
         {
             return 0;
         }
+    }
+
+    [Fact]
+    public void OwnButtonComesBackWithMe()
+    {
+        LoadWith();
+        Comms.UpdateMyLocation(Location(46.56f, 0.01f));
+        Engine.RunFrame();
+        Assert.False(Updater.friendMenu.activeSelf);
+
+        Comms.UpdateMyLocation(Location(MyLat, MyLon));
+        Engine.RunFrame();
+        Assert.True(Updater.friendMenu.activeSelf);
+        Assert.Single(Map.All<FriendButton>());
+        Assert.Empty(Map.Errors);
     }
 
     [Fact]

@@ -158,14 +158,18 @@ public class LabelTests
         Assert.Equal(new[] { 0, 1, 2, 3, 4 }, buttons.Where(b => b.buttonType == MenuButton.Type.Slope).Select(b => b.rating).OrderBy(r => r));
         Assert.Equal(POIRo.all.Select(p => p.type).Distinct().OrderBy(t => t), buttons.Where(b => b.buttonType == MenuButton.Type.POI).Select(b => b.type).OrderBy(t => t));
 
+        // Closed at load; its toggle stays outside the faded group, so one tap opens it and another closes it.
         CanvasGroup group = Menu.Instance.rtMenuParent.GetComponent<CanvasGroup>();
-        Menu.Instance.ToggleMenu();
+        GameObject toggle = Map.All<GameObject>().Single(o => o.name == "MenuToggle");
+        Assert.Equal(0, group.alpha);
+        Assert.Null(toggle.GetComponentInParent<CanvasGroup>());
+        Map.Tap(toggle);
         Map.Run(1);
         Assert.Equal(1, group.alpha);
         // Slope ratings fill the first row of five, POI types the rows below, from x -400 to 0.
         IEnumerable<Vector2> grid = Enumerable.Range(0, buttons.Length).Select(i => new Vector2(-100 * (4 - i % 5), -100 * (i / 5 + 1)));
         Assert.Equal(grid.OrderBy(p => p.y).ThenBy(p => p.x), buttons.Select(b => b.GetComponent<RectTransform>().anchoredPosition).OrderBy(p => p.y).ThenBy(p => p.x));
-        Menu.Instance.ToggleMenu();
+        Map.Tap(toggle);
         Map.Run(1);
         Assert.Equal(0, group.alpha);
         Assert.All(buttons, b => Assert.Equal(0, b.GetComponent<RectTransform>().anchoredPosition.y));

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -52,6 +54,12 @@ public static class Map
         {
             Engine.RunFrame();
         }
+    }
+
+    // Taps the object's button, as the touch device does.
+    public static void Tap(GameObject button)
+    {
+        button.GetComponent<Button>().OnPointerClick(new PointerEventData(null));
     }
 
     public static T[] All<T>() where T : Object

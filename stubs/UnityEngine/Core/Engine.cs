@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using UnityEngine.Events;
 
 namespace UnityEngine {
     public static class Engine {
@@ -314,6 +315,12 @@ namespace UnityEngine {
                     var list = (IList)Activator.CreateInstance(l.GetType());
                     foreach (var x in l) list.Add(Remap(x, map));
                     return list;
+                case UnityEvent e:
+                    // A new event whose listeners on the original's objects call the clone's.
+                    var calls = (UnityEvent)Activator.CreateInstance(e.GetType());
+                    foreach (var d in e.calls)
+                        calls.AddListener(d.Target is Object t && map.TryGetValue(t, out var to) ? (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), to, d.Method) : d);
+                    return calls;
                 default:
                     return v;
             }

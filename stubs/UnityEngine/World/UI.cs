@@ -1,5 +1,7 @@
-// Stand-in for Unity's engine and UI (UnityEngine, UnityEngine.UI): Canvas, CanvasGroup and the plain UI graphics.
+// Stand-in for Unity's engine and UI (UnityEngine, UnityEngine.UI): Canvas, CanvasGroup, the plain UI graphics and Button.
 using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine {
     public class Canvas : Behaviour {
@@ -15,13 +17,14 @@ namespace UnityEngine.UI {
     [RequireComponent(typeof(RectTransform))]
     public class Graphic : MonoBehaviour {
         Material m_Material;
+        Color m_CrossFade = Color.white; // the canvas renderer's colour, which multiplies color
         public virtual Color color { get; set; } = Color.white;
         public virtual Material material { get => m_Material ??= new Material(); set => m_Material = value; }
         public RectTransform rectTransform => transform as RectTransform;
 
-        // Unity tweens the colour; here it is set at once.
+        // Unity tweens the canvas renderer's colour; here it is set at once.
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) {
-            color = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, color.a);
+            m_CrossFade = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, m_CrossFade.a);
         }
     }
 
@@ -50,7 +53,14 @@ namespace UnityEngine.UI {
         public float preferredHeight => 1.2f * fontSize * (text ?? "").Split('\n').Length;
     }
 
-    public class Button : MonoBehaviour {
+    public class Button : MonoBehaviour, IPointerClickHandler {
+        public class ButtonClickedEvent : UnityEvent { }
+
         public bool interactable { get; set; } = true;
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        public virtual void OnPointerClick(PointerEventData eventData) {
+            if (live && interactable) onClick.Invoke();
+        }
     }
 }
