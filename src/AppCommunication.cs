@@ -13,6 +13,21 @@ public class AppCommunication : MonoBehaviour
     /// </summary>
     private static AppCommunicationService appCommunicationService = init();
 
+    /// <summary>
+    /// Hands each exception that Unity logs to the host app as a crash. Joined once, with the service,
+    /// so a reloaded scene does not report it again.
+    /// </summary>
+    static AppCommunication()
+    {
+        Application.logMessageReceived += (message, stackTrace, type) =>
+        {
+            if (type == LogType.Exception)
+            {
+                appCommunicationService.mapCrashed(message, stackTrace);
+            }
+        };
+    }
+
     public AppCommunicationService getAppCommunicationService()
     {
         return appCommunicationService;

@@ -228,8 +228,8 @@ public class HostTests
     [Fact]
     public void DebugToolsInjectCommandsLogLinesFlyAndTest()
     {
-        Map.Load();
-        GameObject map = CreateTerrain.Instance.gameObject;
+        FakeDataSource.MAP_COMMAND = "";
+        Map.Load(debug: true);
         int lines = Slope.all.Sum(s => s.lines.Length) + Lift.all.Length + Map.All<GameObject>().Single(o => o.name == "Streets").transform.childCount;
         Logged.Clear();
         Application.logMessageReceived += Capture;
@@ -245,18 +245,15 @@ public class HostTests
         Assert.True(Vector3.Distance(Map.Camera.position, poi) < before);
         Assert.InRange(Vector3.Dot(Map.Camera.forward, (poi - Map.Camera.position).normalized), 0.99f, 1.01f);
 
-        map.AddComponent<Test>();
         Input.PressKey(KeyCode.T);
         Engine.RunFrame();
         Assert.Empty(Map.Errors);
 
-        FakeDataSource.MAP_COMMAND = "";
         try
         {
-            map.AddComponent<CommandInjector>();
-            Map.Run(4.8f);
+            // The injector started with the scene, about four seconds ago.
             Assert.Equal("", FakeDataSource.MAP_COMMAND);
-            Map.Run(0.4f);
+            Map.Run(1);
             Assert.Contains("\"command\":\"pause\"", FakeDataSource.MAP_COMMAND);
             Map.Run(5);
             Assert.Contains("\"command\":\"resume\"", FakeDataSource.MAP_COMMAND);
@@ -282,6 +279,20 @@ public class HostTests
             Assert.Equal(position, camera.position);
         }
         Assert.Empty(Map.Errors);
+    }
+
+    [Fact]
+    public void AnExceptionInTheMapIsReportedToTheHostOnce()
+    {
+        Map.Load();
+        // A scene loaded again does not join the report a second time.
+        Map.Load();
+        StaticDataHolder.crashes.Clear();
+        StaticDataHolder.commandJson = "pause";
+        Map.Run(0.5f);
+        string[] crash = Assert.Single(StaticDataHolder.crashes);
+        Assert.Equal(Map.Errors.Single(), crash[0]);
+        Assert.Contains("CreateTerrain", crash[1]);
     }
 
     [Fact]

@@ -16,7 +16,7 @@ public static class Map
     public static readonly List<string> Errors = new List<string>();
     static bool started;
 
-    public static void Load(float seconds = 2)
+    public static void Load(float seconds = 2, bool debug = false)
     {
         if (!started)
         {
@@ -42,7 +42,7 @@ public static class Map
         StaticDataHolder.friendsLocationJson = FakeDataSource.FRIENDS_LOCATIONS;
         StaticDataHolder.picturesJson = FakeDataSource.USER_PICTURES_JSON;
         StaticDataHolder.commandJson = "";
-        MapScene.Register();
+        MapScene.Register(debug);
         SceneManager.LoadScene(0);
         Engine.SendFocus(true);
         Run(seconds);
