@@ -512,7 +512,7 @@ public class CreateTerrain : MonoBehaviour {
                 height -= waterConstant;
             }
 
-            withScaling[i] = (height - minHeight) / maxHeight;
+            withScaling[i] = (height - minHeight) / (maxHeight - minHeight);
         }
 
         GameObject terrainObj = new GameObject("TerrainObj");
@@ -544,7 +544,7 @@ public class CreateTerrain : MonoBehaviour {
         for (var x = 0; x < heightData.width; x++) {
             for (var y = 0; y < heightData.height; y++) {
                 //x and y are reversed! as the lat/lon means this data is all sideways
-                terrainValues[x, y] = withScaling[y * heightData.height + x];
+                terrainValues[x, y] = withScaling[y * heightData.width + x];
             }
         }
 

@@ -610,7 +610,7 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
                 e.color = userRingColour;
                 RawImage rawImage = myLocationPlate.GetComponentInChildren<RawImage>();
                 if (allUserTextureStrings.TryGetValue(KEY_USER_PIC, out string jpegString)) {
-                    rawImage.material.mainTexture = loadTextureFromJpegString(jpegString);
+                    rawImage.texture = loadTextureFromJpegString(jpegString);
                 }
             }
             updateFriendButtons();

@@ -24,8 +24,8 @@ public class FriendPlate : MonoBehaviour
     string myName;
 
     const float duration = 0.1f;
-    Color transparent = new Color(255, 255, 255, 0);
-    Color filled = new Color(255, 255, 255, 255);
+    Color transparent = new Color(1, 1, 1, 0);
+    Color filled = new Color(1, 1, 1, 1);
     bool drawerIn = true;
 
     void Start()

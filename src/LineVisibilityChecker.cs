@@ -60,8 +60,8 @@ public class LineVisibilityChecker : MonoBehaviour
             foreach (VectorLine line in allLines)
             {
                 bool isBehind = true;
-                // The per-point test runs only after camera movement; otherwise each line counts
-                // as in view.
+                // The per-point test runs only after camera movement; otherwise each line keeps
+                // its state.
                 if (redrawAllVisibleLines)
                 {
                     // One point in view is enough to keep the whole line.
@@ -76,7 +76,7 @@ public class LineVisibilityChecker : MonoBehaviour
                 }
                 else
                 {
-                    isBehind = false;
+                    isBehind = !line.active;
                 }
 
                 if (isBehind)

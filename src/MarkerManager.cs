@@ -93,6 +93,7 @@ public class MarkerManager : MonoBehaviour, MapListener {
         // destroy any that we already had
         foreach (GameObject plate in allPistePlates)
         {
+            visibilityCheckers.Remove(plate.GetComponent<VisibilityChecker>());
             Destroy(plate);
         }
         allPistePlates.Clear();
@@ -186,6 +187,8 @@ public class MarkerManager : MonoBehaviour, MapListener {
         if (labelsSettlementAreas != null) {
             foreach (Label label in labelsSettlementAreas)
             {
+                visibilityCheckers.Remove(label.gameObject.GetComponent<VisibilityChecker>());
+                visibilityCheckersDisableOnMouseDown.Remove(label.gameObject.GetComponent<VisibilityChecker>());
                 Destroy(label.gameObject);
             }
         }
@@ -231,6 +234,8 @@ public class MarkerManager : MonoBehaviour, MapListener {
         {
             foreach (Label label in labelsPeaks)
             {
+                visibilityCheckers.Remove(label.gameObject.GetComponent<VisibilityChecker>());
+                visibilityCheckersDisableOnMouseDown.Remove(label.gameObject.GetComponent<VisibilityChecker>());
                 Destroy(label.gameObject);
             }
         }
@@ -272,6 +277,8 @@ public class MarkerManager : MonoBehaviour, MapListener {
         {
             foreach (Label label in labelsPOIs)
             {
+                visibilityCheckers.Remove(label.gameObject.GetComponent<VisibilityChecker>());
+                visibilityCheckersPOIs.Remove(label.gameObject.GetComponent<POILabel>());
                 Destroy(label.gameObject);
             }
         }
@@ -343,6 +350,7 @@ public class MarkerManager : MonoBehaviour, MapListener {
         // destroy any that we already had
         foreach (GameObject plate in allLiftMarkers)
         {
+            visibilityCheckers.Remove(plate.GetComponent<VisibilityChecker>());
             Destroy(plate);
         }
         allLiftMarkers.Clear();

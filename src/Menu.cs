@@ -75,7 +75,7 @@ public class Menu : MonoBehaviour
         }
 
         // POI buttons
-        posCount = Mathf.FloorToInt(((posCount - 1) / numberOfButtonsInRow)) + numberOfButtonsInRow;
+        posCount = (Mathf.FloorToInt(((posCount - 1) / numberOfButtonsInRow)) + 1) * numberOfButtonsInRow;
 
         // Same right alignment for a short POI row.
         if (POIRo.loadedTypes.Count < numberOfButtonsInRow)

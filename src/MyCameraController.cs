@@ -422,7 +422,7 @@ public class MyCameraController : MonoBehaviour
                 newDirection = new Vector3(newDirection.x, -(newDirection.y / 2), newDirection.z);
             }
             newDirection.Normalize();
-            flyingToPoint = (flyingFromPoint + (newDirection * desiredEndDistance));
+            flyingToPoint = (flyingToPoint + (newDirection * desiredEndDistance));
         }
 
         flyingFromRotation = Camera.main.transform.rotation;

@@ -15,6 +15,11 @@ public class SlopeAndLiftManager : MonoBehaviour {
     public Lift[] lifts;
     public Slope[] slopes;
 
+    // The colour and width each line had before its first flash, so a flash started during another
+    // restores them too.
+    private Dictionary<VectorLine, Color> originalColors = new Dictionary<VectorLine, Color>();
+    private Dictionary<VectorLine, float> originalWidths = new Dictionary<VectorLine, float>();
+
     // Use this for initialization
     public void Start() {
         // Width follows the screen density: 230 dpi gives 10. Screen.dpi is 0 when unknown, which
@@ -72,8 +77,12 @@ public class SlopeAndLiftManager : MonoBehaviour {
     /// </summary>
     private IEnumerator HighlightLine(VectorLine line) {
         // Alpha is forced to 255, so the restored colour is opaque.
-        Color original = new Color32(line.GetColor(0).r, line.GetColor(0).g, line.GetColor(0).b, 255);
-        float originalWidth = line.GetWidth(0);
+        if (!originalColors.ContainsKey(line)) {
+            originalColors[line] = new Color32(line.GetColor(0).r, line.GetColor(0).g, line.GetColor(0).b, 255);
+            originalWidths[line] = line.GetWidth(0);
+        }
+        Color original = originalColors[line];
+        float originalWidth = originalWidths[line];
         Color from = original;
         Color to = highlightColor;
         float fromWidth = originalWidth;

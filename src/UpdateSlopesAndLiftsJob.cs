@@ -200,7 +200,7 @@ public class UpdateSlopesAndLiftsJob {
                 // x 256 of 512 with an elevation width of 100 gives quadX 50.
                 int quadX = (int)(x_01 * elevationDataRo.width);
                 int quadY = (int)(y_01 * elevationDataRo.height);
-                int height = elevationDataRo.metres[quadY * elevationDataRo.height + quadX];
+                int height = elevationDataRo.metres[quadY * elevationDataRo.width + quadX];
 
                 // Elevation values are in an integer scale where values strictly between 20000 and
                 // 100000 count as water.
@@ -275,7 +275,7 @@ public class UpdateSlopesAndLiftsJob {
     /// skipped.
     /// </summary>
     private void PaintSlopes(float[,,] splatmapData, float[,] snowStrength) {
-        foreach (SlopeRo slope in area.slopes)
+        foreach (SlopeRo slope in area.slopes ?? new SlopeRo[0])
         {
             foreach (PolygonRo polygon in slope.polygons)
             {
@@ -394,6 +394,11 @@ public class UpdateSlopesAndLiftsJob {
         Transform settlementAreaHolder = new GameObject("SettlementAreas").transform;
         foreach (SettlementArea settlementArea in settlementAreas)
         {
+            // An outline that fails to decode gives no points, so the town gets no mesh and no label.
+            if (settlementArea.shape.Length == 0)
+            {
+                continue;
+            }
             GameObject go = new GameObject(settlementArea.name);
             go.transform.SetParent(settlementAreaHolder);
 

@@ -107,6 +107,29 @@ public class CameraTests
     }
 
     [Fact]
+    public void AFlightFromNearTheSlopeBacksAwayAndASecondFlashRestoresTheLine()
+    {
+        Map.Load();
+        Slope slope = Slope.all.Single(s => s.id == "slope-2");
+        Color32 colour = slope.lines[0].GetColor(0);
+        float width = slope.lines[0].GetWidth(0);
+        // The flight aims 30 above the lowest ground within 50 of the middle segment, and ends 100 from there.
+        Vector3 aim = CreateTerrain.Instance.downHillPointFrom(slope.segments[1].middle, 50) + new Vector3(0, 30, 0);
+        Take("jumpToSlope", "slope-2");
+        Map.Run(1.7f);
+        Assert.InRange(Vector3.Distance(aim, Map.Camera.position), 99.9f, 100.1f);
+
+        // From halfway there, mid-flash, the camera backs away to 100 from the aim.
+        Map.Camera.position = Vector3.Lerp(Map.Camera.position, aim, 0.5f);
+        Take("jumpToSlope", "slope-2");
+        Map.Run(1.7f);
+        Assert.InRange(Vector3.Distance(aim, Map.Camera.position), 99.9f, 100.1f);
+        Map.Run(9);
+        Assert.Equal(colour, slope.lines[0].GetColor(0));
+        Assert.Equal(width, slope.lines[0].GetWidth(0));
+    }
+
+    [Fact]
     public void TouchGesturesMoveTheCamera()
     {
         Map.Load();
@@ -332,7 +355,7 @@ public class CameraTests
         // Past the edge and low: the ground is read where the camera is kept, not where it was pushed.
         camera.position = new Vector3(600, 0, 300);
         upAndDown.ReportTransform(Centre, Centre, Vector3.zero, 0, 1);
-        Assert.Equal(new Vector3(463, Ground(463, 300) + 5, 300), camera.position);
+        Near(new Vector3(463, Ground(463, 300) + 5, 300), camera.position, 0.001f);
     }
 
     [Theory]

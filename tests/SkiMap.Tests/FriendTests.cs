@@ -226,7 +226,7 @@ public class FriendTests
         Assert.Equal(2, Plate("Anna").friendImage.texture.width);
         Assert.NotSame(Updater.silhouette, Plate("Anna").friendImage.texture);
         Assert.Equal(3, Map.All<FriendButton>().Count(b => Picture(b) != Updater.silhouette && Picture(b).width == 2));
-        Assert.Equal(2, MyPlate().GetComponentInChildren<RawImage>(true).material.mainTexture.width);
+        Assert.Equal(2, Picture(MyPlate()).width);
 
         string threeByThree = "iVBORw0KGgoAAAANSUhEUgAAAAMAAAADCAIAAADZSiLoAAAAEElEQVR4nGP4z8AAQQxYWACPjgj4kWPEuQAAAABJRU5ErkJggg==";
         string pictures = StaticDataHolder.picturesJson;
@@ -236,7 +236,7 @@ public class FriendTests
             Map.Run(4);
             Assert.Equal(3, Plate("Anna").friendImage.texture.width);
             Assert.Same(Updater.silhouette, Plate("Ben").friendImage.texture);
-            Assert.Equal(3, MyPlate().GetComponentInChildren<RawImage>(true).material.mainTexture.width);
+            Assert.Equal(3, Picture(MyPlate()).width);
             Assert.Equal(2, Map.All<FriendButton>().Count(b => Picture(b).width == 3));
         }
         finally

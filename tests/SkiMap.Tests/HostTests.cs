@@ -13,7 +13,7 @@ public class HostTests
 {
     const string Unknown = "{\"command\":\"dance\",\"data1\":\"lift-1\",\"data2\":\"\",\"data3\":\"\"}";
 
-    static string Gzip64(string text)
+    internal static string Gzip64(string text)
     {
         using (MemoryStream result = new MemoryStream())
         {

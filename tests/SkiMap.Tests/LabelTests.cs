@@ -146,7 +146,9 @@ public class LabelTests
         Quaternion start = Map.Camera.rotation;
         Map.Camera.rotation = Quaternion.Euler(-80, 0, 0);
         Engine.RunFrame();
-        // The pass after a move switches off every line out of view.
+        // The pass after a move switches off every line out of view, and they stay off at rest.
+        Assert.All(lines, l => Assert.False(l.active));
+        Map.Run(0.5f);
         Assert.All(lines, l => Assert.False(l.active));
 
         Map.Camera.rotation = start;
@@ -224,6 +226,28 @@ public class LabelTests
         rental.OnPointerDown(new PointerEventData(null));
         View(POIRo.all[6].label.position, new Vector3(0, 60, 1));
         Assert.True(Poi(6).isVisible);
+    }
+
+    [Fact]
+    public void PoiButtonsStartTheRowBelowASixthRating()
+    {
+        string good = FakeDataSource.AREA_JSON;
+        FakeDataSource.AREA_JSON = good.Replace("\"rating\":1,\"isConnector\":true", "\"rating\":5,\"isConnector\":true");
+        try
+        {
+            Map.Load(1);
+        }
+        finally
+        {
+            FakeDataSource.AREA_JSON = good;
+            Slope.loadedRatings.Remove(5);
+        }
+        Map.Tap(Map.All<GameObject>().Single(o => o.name == "MenuToggle"));
+        Map.Run(1);
+        MenuButton[] buttons = Map.All<MenuButton>();
+        float lowestSlopeRow = buttons.Where(b => b.buttonType == MenuButton.Type.Slope).Min(b => b.GetComponent<RectTransform>().anchoredPosition.y);
+        Assert.Equal(-200, lowestSlopeRow);
+        Assert.All(buttons.Where(b => b.buttonType == MenuButton.Type.POI), b => Assert.True(b.GetComponent<RectTransform>().anchoredPosition.y < lowestSlopeRow));
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -28,7 +29,7 @@ public class LoadTests
         int top = System.Array.IndexOf(metres, (int)max);
         Terrain terrain = Map.All<Terrain>().Single();
         Assert.True(terrain.enabled);
-        Assert.Equal((max - min) / max * (max - min) / 15, terrain.terrainData.GetHeight(top / 512, top % 512), 2);
+        Assert.Equal((max - min) / 15, terrain.terrainData.GetHeight(top / 512, top % 512), 2);
         Vector3 start = CreateTerrain.Instance.GetWorldPosFromLatLon(area.cameraStartPosition.lat, area.cameraStartPosition.lon, 0);
         Assert.InRange(Vector2.Distance(new Vector2(start.x, start.z), new Vector2(Map.Camera.position.x, Map.Camera.position.z)), 0, 2);
         Assert.False(CreateTerrain.Instance.loadingText.activeSelf);
@@ -72,6 +73,38 @@ public class LoadTests
         Assert.Empty(Map.All<Terrain>());
         Assert.Contains("no base64 string provided for ElevationData", Map.Errors);
         Assert.False(CreateTerrain.Instance.readyForAction());
+    }
+
+    [Fact]
+    public void LoadsAWideElevationAnAreaWithoutSlopesAndATownWithoutOutline()
+    {
+        // 512 samples a row, 256 rows: the lower half is water 1000 m above the upper half.
+        int[] metres = Enumerable.Range(0, 512 * 256).Select(i => i / 512 < 128 ? 1000 : 22000).ToArray();
+        JObject json = JObject.Parse(FakeDataSource.AREA_JSON);
+        json["elevation"] = HostTests.Gzip64("{\"width\":512,\"height\":256,\"metres\":[" + string.Join(",", metres) + "]}");
+        json["slopes"] = null;
+        json["settlementAreas"][0]["polygon"]["outer"] = "not base64!";
+        string good = FakeDataSource.AREA_JSON;
+        SetSampleArea(json.ToString());
+        try
+        {
+            Map.Load(1);
+        }
+        finally
+        {
+            SetSampleArea(good);
+        }
+
+        Assert.Empty(Map.Errors);
+        TerrainData terrain = Map.All<Terrain>().Single().terrainData;
+        Assert.Equal(0, terrain.GetHeight(100, 300), 2);
+        Assert.Equal(1000 / 15f, terrain.GetHeight(200, 300), 2);
+        float[,,] ground = terrain.GetAlphamaps(0, 0, 512, 512);
+        Assert.Equal(0f, ground[300, 200, 2]);
+        Assert.Equal(1f, ground[300, 400, 2]);
+        Assert.Empty(Slope.all);
+        Assert.Equal(3, Map.All<MeshFilter>().Count(m => m.mesh.triangles.Length > 0));
+        Assert.Equal(2, Map.All<CityLabel>().Length);
     }
 
     static void SetSampleArea(string json)

@@ -8,7 +8,7 @@ namespace UnityEngine {
         internal GameObject go;
 
         public GameObject gameObject => go;
-        public Transform transform => go.transform;
+        public Transform transform => destroyed ? throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.") : go.transform;
         public override string name { get => go.name; set => go.name = value; }
         public string tag { get => go.tag; set => go.tag = value; }
         public Component GetComponent(System.Type type) => go.GetComponent(type);

@@ -1,5 +1,5 @@
 // Stand-in for Unity's engine (UnityEngine): the base Object (null when destroyed, Destroy,
-// Instantiate, FindObjectsOfType) and the attributes and exception scripts use.
+// Instantiate, FindObjectsOfType) and the attributes and exceptions scripts use.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,6 +57,10 @@ namespace UnityEngine {
 
     public class UnityException : Exception {
         public UnityException(string message) : base(message) { }
+    }
+
+    public class MissingReferenceException : Exception {
+        public MissingReferenceException(string message) : base(message) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
