@@ -398,12 +398,12 @@ public class CreateTerrain : MonoBehaviour {
 
         float heightTimeScale = (lat - bottomLat) / heightLat;
         float widthTimeScale = (lon - leftLon) / widthLon;
-        float x1 = widthTimeScale * elevationDataRo.width;
-        float x2 = (1 - heightTimeScale) * elevationDataRo.height;
+        float z = widthTimeScale * elevationDataRo.width;
+        float x = (1 - heightTimeScale) * elevationDataRo.height;
 
         // The heightmap width is used for both axes, so this relies on a square heightmap.
         float height = terrainData.GetHeight(Mathf.RoundToInt((1 - heightTimeScale) * terrainData.heightmapWidth), Mathf.RoundToInt(widthTimeScale * terrainData.heightmapWidth));
-        return new Vector3((x2) * stretchFactorTerrain, height + yOffset, (x1) * stretchFactorTerrain);
+        return new Vector3(x * stretchFactorTerrain, height + yOffset, z * stretchFactorTerrain);
     }
 
     private void CreateAdditionalItems(string areaData) {

@@ -306,8 +306,8 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
         if (friendName == KEY_USER_PIC) {
             // The second-to-last Image in the prefab hierarchy is taken as the ring to tint. This
             // depends on the prefab's child order.
-            Image e = userImages[userImages.Length - 2];
-            e.color = userRingColour;
+            Image ringImage = userImages[userImages.Length - 2];
+            ringImage.color = userRingColour;
         }
 
         RawImage pic = button.GetComponentInChildren<RawImage>();
@@ -334,13 +334,13 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
             return;
         }
         if (!terrain.IsLoadingInProgress()) {
-            Vector3 mcp = Camera.main.transform.position;
-            Quaternion mcr = Camera.main.transform.rotation;
+            Vector3 cameraPosition = Camera.main.transform.position;
+            Quaternion cameraRotation = Camera.main.transform.rotation;
             // Positions are only recomputed when the camera has moved or turned, or not at all
             // while terrain loads.
-            if (mcp != lastCameraPosition || mcr != lastCameraRotation) {
-                lastCameraPosition = mcp;
-                lastCameraRotation = mcr;
+            if (cameraPosition != lastCameraPosition || cameraRotation != lastCameraRotation) {
+                lastCameraPosition = cameraPosition;
+                lastCameraRotation = cameraRotation;
                 if (lastFriendLocationsRo != null) {
                     UpdateFriendPointersPositions();
                 }
@@ -606,8 +606,8 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
                 updateMyLocationPosition();
                 myLocationPlate.GetComponent<VisibilityChecker>().SetLocation(plateLocation);
                 Image[] userImages = myLocationPlate.GetComponentsInChildren<Image>();
-                Image e = userImages[userImages.Length - 2];
-                e.color = userRingColour;
+                Image ringImage = userImages[userImages.Length - 2];
+                ringImage.color = userRingColour;
                 RawImage rawImage = myLocationPlate.GetComponentInChildren<RawImage>();
                 if (allUserTextureStrings.TryGetValue(KEY_USER_PIC, out string jpegString)) {
                     rawImage.texture = loadTextureFromJpegString(jpegString);
@@ -775,28 +775,28 @@ public class FriendAndMeUpdater : MonoBehaviour, MapListener {
         long lastModified = long.Parse(millisString);
         double now = (DateTime.UtcNow - epochStart).TotalMilliseconds;
         double fudge = 10000;
-        double fifteenMinutesBefore = now - lastModified;
+        double millisAgo = now - lastModified;
 
         // A timestamp within 10 s of now, or in the future, counts as "just now". This covers
         // clock skew between the devices.
         if ((lastModified + fudge) > now) {
             return this.stringProvider.justNow();
         }
-        double fifteenSeconds = fifteenMinutesBefore / 1000;
-        if (fifteenSeconds < 60) {
+        double secondsAgo = millisAgo / 1000;
+        if (secondsAgo < 60) {
             return this.stringProvider.justNow();
         }
-        double fifteenMinutes = fifteenSeconds / 60;
+        double minutesAgo = secondsAgo / 60;
         // Under 55 minutes shows whole minutes. 55 to 89 minutes rounds to 1 hour. After that,
         // hours are truncated, so 150 minutes shows 2.
-        if (fifteenMinutes < 55) {
-            int minutes = (int)fifteenMinutes;
+        if (minutesAgo < 55) {
+            int minutes = (int)minutesAgo;
             return minutes + this.stringProvider.minute() + " " + this.stringProvider.ago();
         }
-        if (fifteenMinutes < 90) {
+        if (minutesAgo < 90) {
             return 1 + this.stringProvider.hour() + " " + this.stringProvider.ago();
         }
-        double trueHours = fifteenMinutes / 60;
+        double trueHours = minutesAgo / 60;
         int hours = (int)trueHours;
         return hours + this.stringProvider.hour() + " " + this.stringProvider.ago();
     }

@@ -711,15 +711,15 @@ public class MarkerManager : MonoBehaviour, MapListener {
                 for (int i = 0; i < lifts.Length; i++)
                 {
                     Lift lift = lifts[i];
-                    GameObject pistePlate = liftEntityMap[lift.id];
+                    GameObject liftPlate = liftEntityMap[lift.id];
                     Vector3 platePosition = Camera.main.WorldToScreenPoint(lift.middle);
                     if (platePosition != Vector3.zero)
                     {
-                        pistePlate.SetActive(true);
+                        liftPlate.SetActive(true);
 
                         Image image = liftImageMap[lift.id];
 
-                        pistePlate.transform.position = platePosition;
+                        liftPlate.transform.position = platePosition;
 
                         Vector3 fPos = Camera.main.WorldToScreenPoint(lift.middleStart);
                         fPos.z = 0;
@@ -749,11 +749,11 @@ public class MarkerManager : MonoBehaviour, MapListener {
                             image.transform.localScale = new Vector3(-image.transform.localScale.x, image.transform.localScale.y, image.transform.localScale.z);
                         }
 
-                        pistePlate.transform.rotation = fromTo;
+                        liftPlate.transform.rotation = fromTo;
                     }
                     else
                     {
-                        pistePlate.SetActive(false);
+                        liftPlate.SetActive(false);
                     }
                 }
             }

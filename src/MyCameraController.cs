@@ -155,22 +155,22 @@ public class MyCameraController : MonoBehaviour
             // under it on slopes.
             float desiredHeight = 0;
             Ray ray = cam.ScreenPointToRay(ManipulationGesture.PreviousScreenPosition);
-            if (Physics.Raycast(ray, out RaycastHit hitCenter1, 20000, heightLayerMask))
+            if (Physics.Raycast(ray, out RaycastHit hitGround, 20000, heightLayerMask))
             {
-                desiredHeight = hitCenter1.point.y;
+                desiredHeight = hitGround.point.y;
             }
             dragHelper.transform.position = new Vector3(terrainData.size.x / 2f, desiredHeight, terrainData.size.z / 2f);
 
             Vector3 start = Vector3.zero;
-            Ray ray2 = cam.ScreenPointToRay(ManipulationGesture.PreviousScreenPosition);
-            if (Physics.Raycast(ray2, out RaycastHit hitStart, 20000, touchLayerMask))
+            Ray startRay = cam.ScreenPointToRay(ManipulationGesture.PreviousScreenPosition);
+            if (Physics.Raycast(startRay, out RaycastHit hitStart, 20000, touchLayerMask))
             {
                 start = hitStart.point;
             }
 
             Vector3 end = Vector3.zero;
-            Ray ray3 = cam.ScreenPointToRay(ManipulationGesture.ScreenPosition);
-            if (Physics.Raycast(ray3, out RaycastHit hitEnd, 20000, touchLayerMask))
+            Ray endRay = cam.ScreenPointToRay(ManipulationGesture.ScreenPosition);
+            if (Physics.Raycast(endRay, out RaycastHit hitEnd, 20000, touchLayerMask))
             {
                 end = hitEnd.point;
             }

@@ -876,11 +876,11 @@ public class UpdateSlopesAndLiftsJob {
         xLongitude = Mathf.Clamp01(xLongitude);
         yPosition = Mathf.Clamp01(yPosition);
 
-        float z_01 = xLongitude * terrainHeightMapHeight;
-        float x_01 = (1.0f - yPosition) * terrainHeightMapWidth;
+        float clampedZ = xLongitude * terrainHeightMapHeight;
+        float clampedX = (1.0f - yPosition) * terrainHeightMapWidth;
 
         Vector3 realPosition = Vector3.zero;
-        Ray ray = new Ray(new Vector3(x_01 * stretchFactor, 15000, z_01 * stretchFactor), Vector3.down);
+        Ray ray = new Ray(new Vector3(clampedX * stretchFactor, 15000, clampedZ * stretchFactor), Vector3.down);
 
         RaycastHit hit;
         if (Physics.Raycast(ray, out hit, 20000, heightLayerMask)) {

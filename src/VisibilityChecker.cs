@@ -160,12 +160,12 @@ public class VisibilityChecker : MonoBehaviour
 
         if (GeometryUtility.TestPlanesAABB(planes, myBounds))
         {
-            Vector3 directionToCamera = (myBounds.center - Camera.main.transform.position).normalized;
+            Vector3 directionFromCamera = (myBounds.center - Camera.main.transform.position).normalized;
 
             RaycastHit hit;
             // The ray goes from the camera toward the marker for at most 10000 units. A terrain
             // hit closer than the marker means the marker is occluded.
-            if (Physics.Raycast(Camera.main.transform.position, directionToCamera, out hit, 10000f, heightLayerMask))
+            if (Physics.Raycast(Camera.main.transform.position, directionFromCamera, out hit, 10000f, heightLayerMask))
             {
                 float distanceToHit = Vector3.Distance(Camera.main.transform.position, hit.point);
                 float distanceToMarker = Vector3.Distance(Camera.main.transform.position, myBounds.center);
@@ -199,8 +199,8 @@ public class VisibilityChecker : MonoBehaviour
     /// </summary>
     protected bool isBehindCamera(Vector3 position)
     {
-        Vector3 worldPoint = Camera.main.WorldToViewportPoint(position);
-        return worldPoint.z < 0 || worldPoint.x < 0f || worldPoint.x > 1 || worldPoint.y < 0 || worldPoint.y > 1;
+        Vector3 viewportPoint = Camera.main.WorldToViewportPoint(position);
+        return viewportPoint.z < 0 || viewportPoint.x < 0f || viewportPoint.x > 1 || viewportPoint.y < 0 || viewportPoint.y > 1;
     }
     /// <summary>
     /// Restarting the coroutine repeats its random initial delay.
