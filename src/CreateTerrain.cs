@@ -66,7 +66,7 @@ public class CreateTerrain : MonoBehaviour {
     private List<VectorLine> allBlobs = new List<VectorLine>();
 
     private AreaRo area;
-    private GameObject camereaObject;
+    private GameObject cameraObject;
 
     /// <summary>
     /// Heights above this but not above forestMarker carry this offset, which is subtracted before
@@ -103,7 +103,7 @@ public class CreateTerrain : MonoBehaviour {
     public void Awake() {
         CreateTerrain.Instance = this;
         Screen.fullScreen = false;
-        camereaObject = Camera.main.gameObject;
+        cameraObject = Camera.main.gameObject;
         appCommunication = comms.getAppCommunicationService();
         lineVisibilityChecker = GetComponent<LineVisibilityChecker>();
         lineVisibilityChecker.SetLinesNeedingRedraw(allLinesNeedingRedraw);
@@ -287,10 +287,10 @@ public class CreateTerrain : MonoBehaviour {
                     Debug.Log("pausing");
                     // Pause and resume toggle the main camera object, which stops or restarts
                     // rendering of the map.
-                    camereaObject.SetActive(false);
+                    cameraObject.SetActive(false);
                 } else if (commandRo.command == "resume") {
                     Debug.Log("resuming");
-                    camereaObject.SetActive(true);
+                    cameraObject.SetActive(true);
                 }
             }
         }

@@ -581,7 +581,7 @@ public class UpdateSlopesAndLiftsJob {
         Color streetColour = Color.gray;
 
 
-        Transform streetHoilder = new GameObject("Streets").transform;
+        Transform streetHolder = new GameObject("Streets").transform;
         foreach (Street street in streets)
         {
             if (street.points.Count > 1)
@@ -608,7 +608,7 @@ public class UpdateSlopesAndLiftsJob {
 
                 streetNum++;
 
-                street.line.rectTransform.SetParent(streetHoilder);
+                street.line.rectTransform.SetParent(streetHolder);
             }
         }
     }
@@ -1121,9 +1121,9 @@ public class UpdateSlopesAndLiftsJob {
         for (int i = 0; i < longPoints.Length; i++)
         {
             LatLonRo pointFromLong = longPoints[i];
-            LatLonRo pointFormShort = getPointOnOtherLine(pointFromLong, shortPoints);
+            LatLonRo pointFromShort = getPointOnOtherLine(pointFromLong, shortPoints);
 
-            midLine[i] = midPointOf(pointFromLong, pointFormShort);
+            midLine[i] = midPointOf(pointFromLong, pointFromShort);
         }
         return midLine;
     }
