@@ -507,7 +507,7 @@ public class CreateTerrain : MonoBehaviour {
         for (int i = 0; i < heightData.metres.Length; i++) {
             int height = heightData.metres[i];
             if (height > forestMarker) {
-                height -= (int) height / 10000 * 10000;
+                height -= height / 10000 * 10000;
             } else if (height > waterConstant) {
                 height -= waterConstant;
             }

@@ -37,7 +37,7 @@ public class Menu : MonoBehaviour
     Vector2 ButtonPosition(int btnIndex, float amountY = 1)
     {
         float x = (-100) * (numberOfButtonsInRow - 1 - (btnIndex % numberOfButtonsInRow));
-        float y = (Mathf.Floor((float)(btnIndex / numberOfButtonsInRow)) + 1) * (-100) * amountY;
+        float y = (Mathf.Floor(btnIndex / numberOfButtonsInRow) + 1) * (-100) * amountY;
         return new Vector2(x, y);
     }
 

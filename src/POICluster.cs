@@ -80,7 +80,7 @@ public class POICluster : VisibilityChecker {
         int widthForEach = 12; //2side paddding, sprite, padding
         // Example: four types give count 3, which drops to 2, so the slots are two named types
         // plus "more".
-        int count = Mathf.Min(3, (int)list.Count);
+        int count = Mathf.Min(3, list.Count);
         int originalCount = count;
         if (list.Count > count) {
             count--;

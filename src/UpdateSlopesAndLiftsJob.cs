@@ -193,8 +193,8 @@ public class UpdateSlopesAndLiftsJob {
         for (int y = 0; y < terrainAlphaMapHeight; y++) {
             for (int x = 0; x < terrainAlphaMapWidth; x++) {
                 // Normalise x/y coordinates to range 0-1 
-                float y_01 = (float)y / (float)terrainAlphaMapHeight;
-                float x_01 = (float)x / (float)terrainAlphaMapWidth;
+                float y_01 = (float)y / terrainAlphaMapHeight;
+                float x_01 = (float)x / terrainAlphaMapWidth;
 
                 // Maps an alphamap cell to the elevation grid by proportion. For example, alphamap
                 // x 256 of 512 with an elevation width of 100 gives quadX 50.
