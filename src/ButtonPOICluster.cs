@@ -16,8 +16,7 @@ public class ButtonPOICluster : MonoBehaviour, IPointerDownHandler, IPointerUpHa
 
     public void OnPointerUp(PointerEventData data)
     {
-        float timeUp = Time.unscaledTime;
-        float clickTime = timeUp - timeDown;
+        float clickTime = Time.unscaledTime - timeDown;
         Debug.Log(clickTime);
         // Counts as a tap only if released within half a second and under one unit from the press
         // point, so drags never trigger the flight.

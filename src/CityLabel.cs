@@ -74,7 +74,6 @@ public class CityLabel : VisibilityChecker
         ResizeText();
     }
     void ResizeText() {
-        float renderDist = distanceToCamera - 100;
         //Maximum alpha of 50% at maximum zoom out
         float factor = Math.Min(0.5f, (distanceToCamera - 100) / 450f);
         if (factor < 0) {

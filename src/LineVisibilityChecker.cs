@@ -116,11 +116,10 @@ public class LineVisibilityChecker : MonoBehaviour
 
     bool isBehindCamera(Vector3 position)
     {
-        Vector3 screenPoint = mainCamera.WorldToViewportPoint(position);
+        Vector3 viewportPoint = mainCamera.WorldToViewportPoint(position);
         // True when the point is behind the camera (z below 0) or outside the 0 to 1 viewport
         // range.
-        bool onScreen = screenPoint.z < 0 || screenPoint.x < 0 || screenPoint.x > 1 || screenPoint.y < 0 || screenPoint.y > 1;
-        return onScreen;
+        return viewportPoint.z < 0 || viewportPoint.x < 0 || viewportPoint.x > 1 || viewportPoint.y < 0 || viewportPoint.y > 1;
     }
 
     public void SetLines(List<VectorLine> lines)

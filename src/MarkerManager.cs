@@ -635,8 +635,7 @@ public class MarkerManager : MonoBehaviour, MapListener {
                             Segment segment = slope.segments[j];
 
                             GameObject pistePlate = pisteEntityMap[segment.id];
-                            Vector3 alignedMiddle = segment.middle;
-                            Vector3 platePosition = Camera.main.WorldToScreenPoint(alignedMiddle);
+                            Vector3 platePosition = Camera.main.WorldToScreenPoint(segment.middle);
 
                             // A projected position of exactly Vector3.zero is treated as "not on
                             // screen" and the plate is deactivated; any point that truly projects
@@ -906,8 +905,7 @@ public class MarkerManager : MonoBehaviour, MapListener {
         }
         if (target != null)
         {
-            POILabel tmp = (POILabel)target.marker;
-            tmp.Highlight();
+            ((POILabel)target.marker).Highlight();
 
             // Flies the camera to the POI's stored world location and highlights its label first;
             // unknown ids do nothing.

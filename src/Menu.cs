@@ -126,8 +126,6 @@ public class Menu : MonoBehaviour
     /// </summary>
     IEnumerator MoveMenu(bool down)
     {
-        List<RectTransform> children = new List<RectTransform>();
-
         CanvasGroup cg = rtMenuParent.GetComponent<CanvasGroup>();
 
         float elapsedTime = 0;

@@ -73,7 +73,6 @@ public class MenuButton : MonoBehaviour, IPointerDownHandler
         {
             col = new Color(0, 0, 0, 0.1f);
         }
-        Color32 c = col;
         foreach (Lift l in Lift.all)
         {
             // Lifts are matched on the string field type, not on rating.
@@ -87,11 +86,6 @@ public class MenuButton : MonoBehaviour, IPointerDownHandler
 
     public void ShowPOIs(bool show)
     {
-        Color col = Color.black;
-        if (!show)
-        {
-            col = new Color(0, 0, 0, 0.1f);
-        }
         foreach (POIRo p in POIRo.all)
         {
             if (p.type == type)
@@ -110,7 +104,6 @@ public class MenuButton : MonoBehaviour, IPointerDownHandler
             // visible.
             col = new Color(col.r, col.g, col.b, 0.2f);
         }
-        Color32 c = col;
         foreach (Slope s in Slope.all)
         {
             if (s.rating == rating)

@@ -405,13 +405,12 @@ public class MyCameraController : MonoBehaviour
         }
 
         float distanceBetweenPoints = Vector3.Distance(flyingToPoint, flyingFromPoint);
-        float desiredEndDistance = finalDistance;
         // A far target is pulled back toward the start by finalDistance. Otherwise the camera
         // backs away to that distance, halving any downward part of the direction so it stays
         // flatter.
-        if (distanceBetweenPoints > desiredEndDistance)
+        if (distanceBetweenPoints > finalDistance)
         {
-            float t = (desiredEndDistance / distanceBetweenPoints);
+            float t = (finalDistance / distanceBetweenPoints);
             flyingToPoint = Vector3.Lerp(flyingToPoint, flyingFromPoint, t);
         }
         else
@@ -422,7 +421,7 @@ public class MyCameraController : MonoBehaviour
                 newDirection = new Vector3(newDirection.x, -(newDirection.y / 2), newDirection.z);
             }
             newDirection.Normalize();
-            flyingToPoint = (flyingToPoint + (newDirection * desiredEndDistance));
+            flyingToPoint = (flyingToPoint + (newDirection * finalDistance));
         }
 
         flyingFromRotation = Camera.main.transform.rotation;

@@ -99,8 +99,7 @@ public class UpdateSlopesAndLiftsJob {
         // Four layers: 0 forest, 1 snow, 2 water, 3 city. PaintBaseTextures, PaintSlopes and
         // addTexturesToTerrain all index these slots directly, so changing the count means
         // changing all of them.
-        int numTextures = 4;
-        terrainAlphaMapLayers = numTextures;
+        terrainAlphaMapLayers = 4;
         // Create the alpha map
         splatmapData = new float[terrainAlphaMapWidth, terrainAlphaMapHeight, terrainAlphaMapLayers];
 
@@ -252,13 +251,12 @@ public class UpdateSlopesAndLiftsJob {
                 foreach (float weight in splatWeights) {
                     totalWeight += weight;
                 }
-                float normalizationFactor = totalWeight;
 
                 // Loop through each terrain texture
                 for (int i = 0; i < terrainAlphaMapLayers; i++) {
 
                     // Normalize so that sum of all texture weights = 1
-                    splatWeights[i] /= normalizationFactor;
+                    splatWeights[i] /= totalWeight;
 
                     // Assign this point to the splat map array
                     splatmapData[x, y, i] = splatWeights[i];
@@ -361,9 +359,8 @@ public class UpdateSlopesAndLiftsJob {
             }
 
             return latLonRos;
-        } catch (Exception e)
+        } catch (Exception)
         {
-            e = null; // Hack to stop warning about unused variable
             return new LatLonRo[0];
         }        
     }
@@ -696,7 +693,6 @@ public class UpdateSlopesAndLiftsJob {
         List<Vector3> pointsWithExtraPointsIfNeeded = addPointsToAvoidLineCuttingTerrain(linePoints);
 
         List<Vector3> newLinePoints = new List<Vector3>();
-        List<bool> pointIsCovered = new List<bool>();
         foreach (Vector3 m in pointsWithExtraPointsIfNeeded)
         {
             Vector3 v = GetMapVectorFromLatLon(m.x, m.y, height);
@@ -1001,11 +997,9 @@ public class UpdateSlopesAndLiftsJob {
 
     MapPointInt[] getPointsAsInts(LatLonRo[] points) {
         MapPointInt[] intPoints = new MapPointInt[points.Length];
-        int count = 0;
         for (int counter = 0; counter < points.Length; counter++)
         {
-            intPoints[count] = ToMapPointInt(points[counter]);
-            count += 1;
+            intPoints[counter] = ToMapPointInt(points[counter]);
         }
         return intPoints;
     }
