@@ -44,7 +44,6 @@ public class POILabel : VisibilityChecker {
         int flashes = 0;
 
         while (flashes < highlightFlashCount) {
-            float elapsedTime = 0;
             if (inCluster == null) {
                 imgFlashOverlay.gameObject.SetActive(true);
             } else {
